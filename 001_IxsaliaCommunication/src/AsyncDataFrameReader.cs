@@ -12,6 +12,7 @@ namespace Ixsalia.Communication {
 		private DataFrameDecoder decoder;
 		private byte[] buffer;		
 		private IAsyncResult asyncResult;
+		private bool stopped;
 		
 		public Stream BaseStream {
 			get {
@@ -35,7 +36,7 @@ namespace Ixsalia.Communication {
 		
 		public void Stop() {
 			lock(this) {
-				baseStream.EndRead(asyncResult);
+				stopped = true;
 			}
 		}
 		
@@ -46,19 +47,22 @@ namespace Ixsalia.Communication {
 		private void OnReceiveData(IAsyncResult asyncResult) {			
 			//wait till another fired event is finished
 			lock(this) {
-				// A count of zero means end of stream, yet a new read is still started.
+				if(stopped) {
+					return;
+				}
+				// A count of zero means end of stream, which ends the reading.
 				int count = baseStream.EndRead(asyncResult);
 				if(0 < count) {
-					for(int i = 0; i < count; i++) {
+					for(int i = 0; i < count && !stopped; i++) {
 						byte[] payload = decoder.Decode(buffer[i]);
 						if(null != payload) {
 							FireReceiveDataFrame(payload);
 						}
 					}
+					
+					//continue asynchronous read
+					this.asyncResult = baseStream.BeginRead(buffer, 0, buffer.Length, OnReceiveData, null);
 				}
-				
-				//continue asynchronous read
-				this.asyncResult = baseStream.BeginRead(buffer, 0, buffer.Length, OnReceiveData, null);
 			}
 		}
 		

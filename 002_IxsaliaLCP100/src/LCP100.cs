@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Ixsalia.Communication;
 
 namespace Ixsalia.LCP100
 {
@@ -130,7 +131,7 @@ namespace Ixsalia.LCP100
                 buffer[4] = (byte)(count & 0x00ff);
 
                 writer.Write(buffer);
-                return reader.Read();
+                return reader.Read() ?? new byte[0];
             }
             catch
             {
