@@ -23,10 +23,12 @@ namespace Ixsalia.Communication {
 		}
 		
 		/// <summary>
-		/// Payloads over 65535 bytes are cut by the ushort cast; the length field and array indices
-		/// would then disagree.
+		/// A payload over 65535 bytes does not fit the 2-byte length field and is refused.
 		/// </summary>
 		private byte[] Encode(byte[] payload) {
+			if(payload.Length > ushort.MaxValue) {
+				throw new ArgumentException("Payload longer than 65535 bytes.", "payload");
+			}
 			ushort length = (ushort) payload.Length;
 			
 			byte highLength = HighByte(length);
