@@ -46,12 +46,12 @@ namespace Ixsalia.Communication {
 		/// Returns raw undecoded bytes, at most 512, possibly none at end of stream.
 		/// </summary>
 		public byte[] Read512() {
-			byte[] payload = new byte[512];
-			int i = baseStream.Read(payload, 0, 512);
+			byte[] bytes = new byte[512];
+			int count = baseStream.Read(bytes, 0, 512);
 
-			Array.Resize(ref payload, i);
+			Array.Resize(ref bytes, count);
 			
-			return payload;
+			return bytes;
 		}
 	}
 }
